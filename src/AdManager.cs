@@ -121,7 +121,7 @@ public class AdManager: MonoBehaviour {
 
 	/// <summary>
 	/// Also receives rewarded-video events. Closing an ad with no pending scene resumes play;
-	/// otherwise "Main" is loaded, not SceneToLoad.
+	/// otherwise the pending SceneToLoad is loaded.
 	/// </summary>
 	public void onInterstitialEvent(string eventName, string msg) { 
 		if (eventName == admob.AdmobEvent.onAdClosed) {
@@ -130,7 +130,7 @@ public class AdManager: MonoBehaviour {
 			} else {
 				string tmpScene = SceneToLoad;
 				SceneToLoad = string.Empty;
-				SceneManager.LoadScene("Main");
+				SceneManager.LoadScene(tmpScene);
 			}
 		}		
 	}
