@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using admob;
 using Microsoft.AspNetCore.Builder;
-using TapjoyUnity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
