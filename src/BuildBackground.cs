@@ -119,9 +119,9 @@ public class BuildBackground : MonoBehaviour {
 			txtTimer.text = "TIME " + stageTimer;
 			txtTimeFlash.SetInteger("timeValue", stageTimer);
 		}
-		// GameOver ignores repeat calls while isGameOver is set, so calling it every frame here is
-		// harmless.
-		if(stageTimer <= 0) {
+		// The clock is read only while play runs: after a loss it stays at 0 while the ad shows or
+		// the next scene loads, and GameOver must not take another life.
+		if(!isGamePaused && stageTimer <= 0) {
 			GameOver(true);
 		}
 		

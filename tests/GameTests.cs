@@ -81,6 +81,11 @@ public class GameTests {
 		GameScene.Run(180.1f);
 		Assert.Equal("OPPS!! TIME UP!!", Get<Text>("txtGameOver").text);
 		Assert.Equal(2, BuildBackground.lifeCount);
+		// The stage keeps running while the ad shows or the next scene loads: no second loss.
+		GameScene.Run(183.1f);
+		Assert.Equal("stageInfo", Scene());
+		GameScene.Run(183.2f);
+		Assert.Equal(2, PlayerPrefs.GetInt("lifeCount"));
 	}
 
 	[Fact]
