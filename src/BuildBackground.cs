@@ -118,11 +118,11 @@ public class BuildBackground : MonoBehaviour {
 			stageTimer = stageTime - Mathf.FloorToInt(Time.timeSinceLevelLoad);
 			txtTimer.text = "TIME " + stageTimer;
 			txtTimeFlash.SetInteger("timeValue", stageTimer);
-		}
-		// The clock is read only while play runs: after a loss it stays at 0 while the ad shows or
-		// the next scene loads, and GameOver must not take another life.
-		if(!isGamePaused && stageTimer <= 0) {
-			GameOver(true);
+			// Checked only while play runs: after a loss the clock stays at 0 while the ad shows or
+			// the next scene loads, and GameOver must not take another life.
+			if(stageTimer <= 0) {
+				GameOver(true);
+			}
 		}
 		
 		// Three seconds after the loss. Lives reset to 3 means all lives were spent, so the player
