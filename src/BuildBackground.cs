@@ -205,16 +205,16 @@ public class BuildBackground : MonoBehaviour {
 						pos = System.Array.IndexOf(wallRandom, j1);
 						if(pos >= 0) {
 							if(pos == doorLocation) {
-								ob1 = (GameObject) Instantiate (wall, myPos_Min, blockRotation);
+								ob1 = Instantiate (wall, myPos_Min, blockRotation);
 								ob1.tag = "Door";
 							} else if(pos == powerUpsLocation) {
-								ob1 = (GameObject) Instantiate (wall, myPos_Min, blockRotation);
+								ob1 = Instantiate (wall, myPos_Min, blockRotation);
 								ob1.tag = "Power";
 							} else if(System.Array.IndexOf(adPowerLocation, pos) >= 0) {
-								ob1 = (GameObject) Instantiate (adWall, myPos_Min, blockRotation);
+								ob1 = Instantiate (adWall, myPos_Min, blockRotation);
 								ob1.tag = "Ad";
 							} else {
-								ob1 = (GameObject) Instantiate (wall, myPos_Min, blockRotation);
+								ob1 = Instantiate (wall, myPos_Min, blockRotation);
 								ob1.tag = "Wall";
 							}
 						} else {
@@ -315,7 +315,7 @@ public class BuildBackground : MonoBehaviour {
 	/// in arrays count as exclusions, which the ranges here already avoid.
 	/// </summary>
 	int generateRandoms(int startPos, int endPos, int[] exclusions) {
-		int rand = Mathf.CeilToInt(Random.Range(startPos, endPos));
+		int rand = Random.Range(startPos, endPos);
 
 		if(System.Array.IndexOf(exclusions, rand) == -1 && rand != 1 && rand != 2 && rand != numOfCols) {
 			return rand;
@@ -378,7 +378,7 @@ public class BuildBackground : MonoBehaviour {
 	/// </summary>
 	public static void resetData() {
 		if(stage > 5) {
-			stage = Mathf.RoundToInt(stage/5) * 5;
+			stage = stage/5 * 5;
 		} else {
 			stage = 1;
 		}
