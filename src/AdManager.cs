@@ -169,8 +169,7 @@ public class AdManager: MonoBehaviour {
 
 		// check for errors
 		if (www.error == null) {
-			AdInfo myInfo = new AdInfo();
-			myInfo = AdInfo.CreateFromJSON(www.text);
+			AdInfo myInfo = AdInfo.CreateFromJSON(www.text);
 			if(myInfo.status == "Success") {
 				if(myInfo.ads.stageAd == "N") {
 					stageAd = false;

@@ -93,19 +93,15 @@ public class BuildBackground : MonoBehaviour {
 		
 		if(bombTimerControl == 1) {
 			if(PlayerPrefs.GetInt("controls") > 0 ) {
-				RectTransform rt = GameObject.Find("btnBlastRight").GetComponent<RectTransform>();
-				rt.localScale = new Vector3(0.75f, 0.75f, 1f);
+				GameObject.Find("btnBlastRight").GetComponent<RectTransform>().localScale = new Vector3(0.75f, 0.75f, 1f);
 			} else {
-				RectTransform rt = GameObject.Find("btnBlastLeft").GetComponent<RectTransform>();
-				rt.localScale = new Vector3(0.75f, 0.75f, 1f);
+				GameObject.Find("btnBlastLeft").GetComponent<RectTransform>().localScale = new Vector3(0.75f, 0.75f, 1f);
 			}
 		}
 		if(PlayerPrefs.GetInt("controls") > 0 ) {
-			RectTransform rt = GameObject.Find("tglPlayPauseRight").GetComponent<RectTransform>();
-			rt.localScale = new Vector3(1f, 1f, 1f);
+			GameObject.Find("tglPlayPauseRight").GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
 		} else {
-			RectTransform rt = GameObject.Find("tglPlayPauseLeft").GetComponent<RectTransform>();
-			rt.localScale = new Vector3(1f, 1f, 1f);
+			GameObject.Find("tglPlayPauseLeft").GetComponent<RectTransform>().localScale = new Vector3(1f, 1f, 1f);
 		}
 		isScreenBuild = 10;
 	}
@@ -254,8 +250,7 @@ public class BuildBackground : MonoBehaviour {
 		for(int i = 0; i < wallRandom.Length; i++) {
 			// 340 is the upper bound for playable cell numbers, and Random.Range on ints excludes
 			// it. Values are kept unique against the list being filled.
-			int rand = generateRandoms(1, 340, wallRandom);
-			wallRandom[i] = rand;
+			wallRandom[i] = generateRandoms(1, 340, wallRandom);
 		}
 	}
 	
@@ -395,14 +390,12 @@ public class BuildBackground : MonoBehaviour {
 			if(lifeCount <= 0) {
 				resetData();
 				GameObject.Find ("txtGameOver").GetComponent<Text>().text = "GAME OVER";
-				GameObject tmpPanelGameOver = GameObject.Find("panelGameOver");
-				tmpPanelGameOver.GetComponent<Animator>().SetTrigger("gameOver");
+				GameObject.Find("panelGameOver").GetComponent<Animator>().SetTrigger("gameOver");
 			} else {
 				saveData();
 				if(timeup) {
 					GameObject.Find ("txtGameOver").GetComponent<Text>().text = "OPPS!! TIME UP!!";
-					GameObject tmpPanelGameOver = GameObject.Find("panelGameOver");
-					tmpPanelGameOver.GetComponent<Animator>().SetTrigger("gameOver");
+					GameObject.Find("panelGameOver").GetComponent<Animator>().SetTrigger("gameOver");
 				}
 			}
 			GameObject.Find ("MainAudio").SendMessage ("playAudio", "gameover");
