@@ -141,7 +141,7 @@ public class BuildBackground : MonoBehaviour {
 			isScreenBuild++;
 			myPos_Min=myCamera.ScreenToWorldPoint(new Vector3(0, 0, 1));  
 			myPos_Max=myCamera.ScreenToWorldPoint(new Vector3(Screen.width, Screen.height, 1)); 
-			float sceenMax = (myPos_Max.y * 2);
+			float screenHeight = (myPos_Max.y * 2);
 
 			first_block_x=0;first_block_y=0;
 			float last_block_x = 0;
@@ -168,13 +168,13 @@ public class BuildBackground : MonoBehaviour {
 
 			myPos_Min.y+=1;
 			bool isplain = false;
-			int j1 = 1;
-			int g = 1;
+			int playableCell = 1;
+			int visitedCell = 1;
 			int pos;
-			GameObject ob1;
+			GameObject placedWall;
 			// Odd rows alternate a playable cell with a solid pillar, and even rows start with a
 			// pillar. The first and last columns are always solid.
-			for(int i=1;i <=sceenMax-1;i++)   // Checking for Vertical
+			for(int i=1;i <=screenHeight-1;i++)   // Checking for Vertical
 			{
 				myPos_Min.x=first_block_x; 
 				while(myPos_Min.x <= last_block_x) {
@@ -188,48 +188,48 @@ public class BuildBackground : MonoBehaviour {
 
 					// The second cell visited, just inside the corner, is the player spawn.
 					// generateRandoms never picks 1 or 2, so no wall or enemy is placed there.
-					if(g == 2) {
+					if(visitedCell == 2) {
 						bomber.transform.position = myPos_Min;
 					}
 
 					if(!isplain) {
 						Instantiate (block, myPos_Min, blockRotation);
 					} else {
-						// j1 numbers only the playable cells, from 1. A cell either holds a wall,
-						// whose index in wallRandom picks door, power, ad or plain, or it may hold
-						// an enemy.
-						pos = System.Array.IndexOf(wallRandom, j1);
+						// playableCell numbers only the playable cells, from 1. A cell either holds a
+						// wall, whose index in wallRandom picks door, power, ad or plain, or it may
+						// hold an enemy.
+						pos = System.Array.IndexOf(wallRandom, playableCell);
 						if(pos >= 0) {
 							if(pos == doorLocation) {
-								ob1 = Instantiate (wall, myPos_Min, blockRotation);
-								ob1.tag = "Door";
+								placedWall = Instantiate (wall, myPos_Min, blockRotation);
+								placedWall.tag = "Door";
 							} else if(pos == powerUpsLocation) {
-								ob1 = Instantiate (wall, myPos_Min, blockRotation);
-								ob1.tag = "Power";
+								placedWall = Instantiate (wall, myPos_Min, blockRotation);
+								placedWall.tag = "Power";
 							} else if(System.Array.IndexOf(adPowerLocation, pos) >= 0) {
-								ob1 = Instantiate (adWall, myPos_Min, blockRotation);
-								ob1.tag = "Ad";
+								placedWall = Instantiate (adWall, myPos_Min, blockRotation);
+								placedWall.tag = "Ad";
 							} else {
-								ob1 = Instantiate (wall, myPos_Min, blockRotation);
-								ob1.tag = "Wall";
+								placedWall = Instantiate (wall, myPos_Min, blockRotation);
+								placedWall.tag = "Wall";
 							}
 						} else {
-							if(System.Array.IndexOf(balloonLocations, j1) >= 0) {
+							if(System.Array.IndexOf(balloonLocations, playableCell) >= 0) {
 								Instantiate (enemyBalloon, myPos_Min, blockRotation);
-							} else if(System.Array.IndexOf(dungliLocations, j1) >= 0) {
+							} else if(System.Array.IndexOf(dungliLocations, playableCell) >= 0) {
 								Instantiate (enemyDungli, myPos_Min, blockRotation);
-							} else if(System.Array.IndexOf(sherkhanLocations, j1) >= 0) {
+							} else if(System.Array.IndexOf(sherkhanLocations, playableCell) >= 0) {
 								Instantiate (enemySherkhan, myPos_Min, blockRotation);
-							} else if(System.Array.IndexOf(octopusLocations, j1) >= 0) {
+							} else if(System.Array.IndexOf(octopusLocations, playableCell) >= 0) {
 								Instantiate (enemyOctopus, myPos_Min, blockRotation);
-							} else if(System.Array.IndexOf(kabilaLocations, j1) >= 0) {
+							} else if(System.Array.IndexOf(kabilaLocations, playableCell) >= 0) {
 								Instantiate (enemyKabila, myPos_Min, blockRotation);
 							}
 						}
-						j1++;
+						playableCell++;
 					}
 					isplain = !isplain;
-					g++;
+					visitedCell++;
 					myPos_Min.x+=1;
 				}
 				myPos_Min.y+=1;
