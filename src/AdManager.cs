@@ -29,7 +29,7 @@ public class AdManager: MonoBehaviour {
 	void Start() { 
 		Instance = this;
         DontDestroyOnLoad(gameObject); 
-		Screen.sleepTimeout = -1;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		
 		admob.Admob.Instance().initAdmob("YOUR_ADMOB_BANNER_UNIT_ID","YOUR_ADMOB_INTERSTITIAL_UNIT_ID");
 		

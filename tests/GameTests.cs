@@ -235,7 +235,7 @@ public class GameTests {
 		Assert.Equal(new[] { 3, 4 }, new[] { AdManager.timerAdEvery, AdManager.rewardedAdEvery });
 		Assert.True(AdManager.stageAd);
 		Assert.True(Admob.Instance().isInterstitialReady());
-		Assert.Equal(-1, Screen.sleepTimeout);
+		Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
 		Assert.True(GameObject.Find("AdManager").keptOnLoad);
 	}
 

@@ -118,6 +118,10 @@ namespace UnityEngine {
 		public static int width = 1920, height = 1080, sleepTimeout;
 	}
 
+	public static class SleepTimeout {
+		public const int NeverSleep = -1;
+	}
+
 	/// <summary>
 	/// The host sets time; loading a scene restarts timeSinceLevelLoad.
 	/// </summary>
